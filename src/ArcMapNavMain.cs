@@ -1,0 +1,32 @@
+using System;
+using System.Threading;
+
+namespace ArcMapNav
+{
+    /// <summary>
+    /// Console entry point for testing the feed. It prints the latest ship and ROV values from the
+    /// shared PositionSingleton once a second until the process is stopped.
+    /// </summary>
+    class ArcMapNavMain
+    {
+        //Console app for testing.
+
+        public static void Main(string[] args)
+        {
+            PositionSingleton p = PositionSingleton.Instance;
+            while (true)
+            {
+                Console.Write("Ship name, lat, lon = " + p.ShipName +
+                    ", " + p.ShipLat + ", " + p.ShipLon);
+                Console.Write(", " + p.ShipHeading);
+                Console.WriteLine();
+                Console.Write("Rov name, lat, lon = " + p.RovName +
+                    ", " + p.RovLat + ", " + p.RovLon);
+                Console.Write(", " + p.RovHeading + ", " + p.RovDepth);
+                Console.WriteLine();
+                Thread.Sleep(1000);
+            }
+        }
+
+    }
+}
