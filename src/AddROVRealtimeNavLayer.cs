@@ -108,6 +108,15 @@ namespace ArcMapNav
                 Trace.TraceError(ex.Message + "\n" + ex.StackTrace);
             }
         }
+        public override void OnCreate(object hook)
+        {
+            m_hookHelper = new HookHelperClass();
+            m_hookHelper.Hook = hook;
+            m_pos = PositionSingleton.Instance;
+            m_invalidArea = new InvalidArea();
+            m_point = new PointClass();
+        }
+
         /// <summary>
         /// Each click toggles the layer. When disconnected, it adds the layer if needed and
         /// connects it; when connected, it removes the layer from the map.

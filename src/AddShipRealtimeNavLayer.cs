@@ -110,6 +110,15 @@ namespace ArcMapNav
                 Trace.TraceError(ex.Message + "\n" + ex.StackTrace);
             }
         }
+        public override void OnCreate(object hook)
+        {
+            m_hookHelper = new HookHelperClass();
+            m_hookHelper.Hook = hook;
+            m_pos = PositionSingleton.Instance;
+            m_invlidArea = new InvalidArea();
+            m_point = new PointClass();
+        }
+
         /// <summary>
         /// When disconnected, a click adds the ship layer if needed and connects it. When
         /// connected, a click removes it and resets for a fresh layer.

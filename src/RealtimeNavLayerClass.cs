@@ -508,7 +508,4 @@ namespace ArcMapNav
             }
         }
     }
-
-    public delegate void RealtimeNavItemAdded(Object sender, RealtimeNavItemEventArgs e);
-    public delegate void RealtimeNavItemsUpdated(Object sender, RealtimeNavItemEventArgs e);
 }
