@@ -14,5 +14,7 @@ failed=$(sed -E 's/.*Failed: ([0-9]+).*/\1/' <<<"$summary")
 errors=$(sed -E 's/.*Errors: ([0-9]+).*/\1/' <<<"$summary")
 skipped=$(sed -E 's/.*Skipped: ([0-9]+).*/\1/' <<<"$summary")
 rm -f "$log"
+# A runner that died before its summary counts as one failure.
+[ -z "$summary" ] && errors=1
 echo "$((${total:-0} - ${failed:-0} - ${skipped:-0})) passed, $((${failed:-0} + ${errors:-0})) failed"
 [ "$status" -eq 0 ] && [ -n "$summary" ]

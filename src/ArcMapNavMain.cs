@@ -13,6 +13,8 @@ namespace ArcMapNav
 
         public static void Main(string[] args)
         {
+            // The feed's "host:port" is the first argument, else the setting.
+            DataFeedThread.startThread(args.Length > 0 ? args[0] : Properties.Settings.Default.navServer);
             PositionSingleton p = PositionSingleton.Instance;
             while (true)
             {

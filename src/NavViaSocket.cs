@@ -16,7 +16,7 @@ namespace ArcMapNav
         private static byte[] dataReturned = new byte[1024];
         private static IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
         private static EndPoint Remote = (EndPoint)sender;  
-        private static int size = 30;
+        private static int size = 1024;
         private PositionSingleton posInstance = PositionSingleton.Instance;
         private static string m_headerString;
         private string m_hostName;
@@ -75,7 +75,7 @@ namespace ArcMapNav
                 }while (ret == 0 && deltaTime.Seconds < timeOutSecs);
                 
                 m_headerString = Encoding.ASCII.GetString(dataReturned, 0, ret);
-                if ("".Equals(m_headerString) || m_headerString.StartsWith("\0"))
+                if ("".Equals(m_headerString) || m_headerString.StartsWith("\0", StringComparison.Ordinal))
                 {                    
                     dataStr = "No response from " + m_hostName + ":" + m_socketNum + ".  Is there a network problem?";
                     Trace.TraceError(dataStr);
@@ -219,8 +219,8 @@ namespace ArcMapNav
                 if (headerTokens[2].EndsWith("PRESSURE"))
                 {
                     // Pressure-based format
-                    posInstance.ShipName = "Survey Vessel A";
-                    posInstance.RovName = "Vehicle A";
+                    posInstance.ShipName = OBVAREXEnvironment.RACHELCARSON;
+                    posInstance.RovName = OBVAREXEnvironment.VENTANA;
 
                     if (dataTokens[1].StartsWith("NO"))
                     {
@@ -252,8 +252,8 @@ namespace ArcMapNav
                     posInstance.RovDepth = (float) dbarToMeters(pressure, posInstance.ShipLat);
                 } else if ((headerTokens[2].StartsWith(SHIMMODE)) || (headerTokens[2].StartsWith(OPMODE))) {
                     // ROV mode, perhaps with Singlebeam and DropCam
-                    posInstance.ShipName = "Survey Vessel B";
-                    posInstance.RovName = "Vehicle B";
+                    posInstance.ShipName = OBVAREXEnvironment.WESTERNFLYER;
+                    posInstance.RovName = OBVAREXEnvironment.DOCRICKETTS;
                     if (dataTokens[1].StartsWith("NO"))
                     {
                         posInstance.ShipTime = "";
@@ -268,7 +268,7 @@ namespace ArcMapNav
                         posInstance.ShipLon = double.Parse(dataTokens[4]);
                         posInstance.ShipHeading = float.Parse(dataTokens[9]);
                     }
-                    if (dataTokens[14].StartsWith("NO"))
+                    if (dataTokens[13].StartsWith("NO"))
                     {
                         posInstance.RovTime = "";
                         posInstance.RovDate = "";
