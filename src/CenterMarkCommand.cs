@@ -127,6 +127,14 @@ namespace ArcMapNav
 
         public override void OnClick()
         {
+            makeMarkpoint(null);
+        }
+
+        /// <summary>
+        /// Adds a markpoint at the given map point, or at the centering vehicle when it is null.
+        /// </summary>
+        public void makeMarkpoint(IPoint point)
+        {
             IMxDocument pDoc = m_application.Document as IMxDocument;
             IActiveView pActiveView = m_hookHelper.ActiveView;
             IDisplayTransformation pMyDisplayTransformation = pActiveView.ScreenDisplay.DisplayTransformation;
@@ -182,7 +190,7 @@ namespace ArcMapNav
                         }
                     }
 
-                    Markpoint.addMarkpoint(fc, null, comment);
+                    Markpoint.addMarkpoint(fc, point, comment);
                     // Repaints only the markpoint layer, so the new point appears without a full
                     // redraw.
                     pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography,

@@ -74,7 +74,7 @@ namespace ArcMapNav
             m_rovTrail = AddNumber("rovTrail", "ROV trail (min)", 0, 1440, 1);
             m_markpointDir = new TextBox { Name = "markpointDir", Width = 160 };
             AddRow("Markpoint folder", m_markpointDir, null);
-            m_makeComment = new CheckBox { Name = "makeComment", Text = "Ask for a comment" };
+            m_makeComment = new CheckBox { Name = "makeComment", Text = "Ask for a comment", AutoSize = true };
             AddRow("Markpoint comment", m_makeComment, null);
             m_centeringVehicle = new ComboBox { Name = "centeringVehicle", DropDownStyle = ComboBoxStyle.DropDownList };
             m_centeringVehicle.Items.AddRange(new object[] { "Ship", "ROV" });
