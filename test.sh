@@ -4,6 +4,8 @@ set -uo pipefail
 cd "$(dirname "$0")"
 bash build.sh || exit 1
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$PWD/stubs/native/bin/registry"
+# The tests' saved settings go to a fresh folder, not the user's.
+export XDG_DATA_HOME=$(mktemp -d)
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log=$(mktemp)
 xvfb-run -a mono "$runner" tests/bin/Debug/net48/ArcMapNav.Tests.dll -noshadow -parallel none | tee "$log"
