@@ -157,10 +157,12 @@ namespace ESRI.ArcGIS.ArcMapUI
     public interface IMxApplication { }
     public interface IMxDocument : IDocument { IActiveView ActiveView { get; } IMap FocusMap { get; } }
 
+    /// <summary>One map: the focus map, and the active view until another view is made active.</summary>
     public class MxDocument : IMxDocument
     {
         private readonly Map m_map = new Map();
-        public IActiveView ActiveView { get { return m_map; } }
+        public MxDocument() { ActiveView = m_map; }
+        public IActiveView ActiveView { get; set; }
         public IMap FocusMap { get { return m_map; } }
     }
 

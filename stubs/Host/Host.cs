@@ -77,12 +77,8 @@ public class Host : Form
 
         ((StatusBarClass)m_application.StatusBar).MessageChanged += (pane, message) => OnUi(() => m_status.Text = message);
         m_map.LayersChanged += () => OnUi(ShowLayers);
-        m_mapArea.Resize += delegate
-        {
-            DisplayTransformationClass transformation = (DisplayTransformationClass)m_map.ScreenDisplay.DisplayTransformation;
-            transformation.DeviceWidth = Math.Max(1, m_mapArea.Width);
-            transformation.DeviceHeight = Math.Max(1, m_mapArea.Height);
-        };
+        m_mapArea.Resize += delegate { FitDevice(); };
+        Load += delegate { FitDevice(); };
         m_mapArea.MouseDown += (s, e) => { if (m_currentTool != null) m_currentTool.OnMouseDown(ButtonOf(e), 0, e.X, e.Y); };
         m_mapArea.MouseMove += (s, e) => { if (m_currentTool != null) m_currentTool.OnMouseMove(ButtonOf(e), 0, e.X, e.Y); };
         m_mapArea.MouseUp += (s, e) => { if (m_currentTool != null) m_currentTool.OnMouseUp(ButtonOf(e), 0, e.X, e.Y); };
@@ -96,6 +92,14 @@ public class Host : Form
         }
         Timer stateTimer = new Timer { Interval = 250, Enabled = true };
         stateTimer.Tick += delegate { ShowButtonStates(); };
+    }
+
+    /// <summary>The display transformation's device frame is the map area in pixels.</summary>
+    private void FitDevice()
+    {
+        DisplayTransformationClass transformation = (DisplayTransformationClass)m_map.ScreenDisplay.DisplayTransformation;
+        transformation.DeviceWidth = Math.Max(1, m_mapArea.Width);
+        transformation.DeviceHeight = Math.Max(1, m_mapArea.Height);
     }
 
     private static int ButtonOf(MouseEventArgs e)
