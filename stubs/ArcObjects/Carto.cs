@@ -11,7 +11,7 @@ using ESRI.ArcGIS.DataSourcesFile;
 
 namespace ESRI.ArcGIS.Carto
 {
-    public enum esriViewDrawPhase { esriViewNone = 0, esriViewBackground = 1, esriViewGeography = 2, esriViewGeoSelection = 4, esriViewGraphics = 8, esriViewGraphicSelection = 16, esriViewLabels = 32, esriViewForeground = 64 }
+    public enum esriViewDrawPhase { esriViewGeography = 2, esriViewForeground = 64 }
 
     public interface ILayer
     {

@@ -7,8 +7,8 @@ using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Display
 {
-    public enum esriRasterOpCode { esriROPXOrPen = 7, esriROPCopyPen = 13 }
-    public enum esriSimpleLineStyle { esriSLSSolid = 0, esriSLSDash = 1 }
+    public enum esriRasterOpCode { esriROPCopyPen = 13 }
+    public enum esriSimpleLineStyle { esriSLSSolid = 0 }
 
     public interface IColor { int RGB { get; set; } }
     public interface IRgbColor : IColor { int Red { get; set; } int Green { get; set; } int Blue { get; set; } }

@@ -14,7 +14,7 @@ using NetTopologySuite.IO.Esri.Shapefiles.Writers;
 
 namespace ESRI.ArcGIS.Geodatabase
 {
-    public enum esriFieldType { esriFieldTypeSmallInteger = 0, esriFieldTypeInteger = 1, esriFieldTypeSingle = 2, esriFieldTypeDouble = 3, esriFieldTypeString = 4, esriFieldTypeDate = 5, esriFieldTypeOID = 6, esriFieldTypeGeometry = 7 }
+    public enum esriFieldType { esriFieldTypeDouble = 3, esriFieldTypeString = 4, esriFieldTypeOID = 6, esriFieldTypeGeometry = 7 }
     public enum esriFeatureType { esriFTSimple = 1 }
 
     public interface IGeoDataset { IEnvelope Extent { get; } ISpatialReference SpatialReference { get; } }

@@ -5,7 +5,7 @@ using ESRI.ArcGIS.esriSystem;
 
 namespace ESRI.ArcGIS.Geometry
 {
-    public enum esriGeometryType { esriGeometryNull = 0, esriGeometryPoint = 1 }
+    public enum esriGeometryType { esriGeometryPoint = 1 }
     public enum esriSRGeoCSType { esriSRGeoCS_WGS1984 = 4326 }
 
     public interface ISpatialReference { string Name { get; } }

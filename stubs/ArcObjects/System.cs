@@ -9,7 +9,7 @@ using ESRI.ArcGIS.Framework;
 
 namespace ESRI.ArcGIS.esriSystem
 {
-    public enum esriDrawPhase { esriDPGeography = 1, esriDPAnnotation = 2, esriDPSelection = 4 }
+    public enum esriDrawPhase { esriDPGeography = 1 }
     public interface UID { object Value { get; set; } }
     public class UIDClass : UID { public object Value { get; set; } }
     public interface IVariantStream { }
