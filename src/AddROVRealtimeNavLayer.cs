@@ -163,6 +163,7 @@ namespace ArcMapNav
                                 RealtimeNavLayerClass realtimeClass = (RealtimeNavLayerClass)plyr;
                                 if (realtimeClass.getPlatformType().Equals("ROV"))
                                 {
+                                    m_rovRealtimeNavLayer = realtimeClass;
                                     rovLayerExist = true;
                                     break;
                                 }
@@ -174,7 +175,7 @@ namespace ArcMapNav
                     if (!rovLayerExist)
                     {
                         // The name and redraw handlers are set only when this instance is added
-                        // here. A ROV layer found already on the map is left as it is.
+                        // here. A ROV layer found already on the map is connected as it is.
                         plyr = m_rovRealtimeNavLayer;
                         plyr.Name = "ROV Realtime Nav";
                         try
@@ -200,6 +201,7 @@ namespace ArcMapNav
                 else
                 {
                     m_hookHelper.FocusMap.DeleteLayer(m_rovRealtimeNavLayer);
+                    SetupDlg.getInstance().OnRealtimeNavItemsUpdated -= OnROVRealtimeNavItemsUpdated;
                     m_rovRealtimeNavLayer = null;
                     m_bOnce = true;
                 }

@@ -165,6 +165,7 @@ namespace ArcMapNav
                                 RealtimeNavLayerClass realtimeClass = (RealtimeNavLayerClass)plyr;
                                 if (realtimeClass.getPlatformType().Equals("Ship"))
                                 {
+                                    m_shipRealtimeNavLayer = realtimeClass;
                                     shipLayerExist = true;
                                     break;
                                 }
@@ -203,6 +204,7 @@ namespace ArcMapNav
                 else
                 {
                     m_hookHelper.FocusMap.DeleteLayer(m_shipRealtimeNavLayer);
+                    SetupDlg.getInstance().OnRealtimeNavItemsUpdated -= OnShipRealtimeNavItemsUpdated;
                     m_shipRealtimeNavLayer = null;
                     m_bOnce = true;
                 }

@@ -92,13 +92,12 @@ namespace ArcMapNav
         }
 
         /// <summary>
-        /// The finalizer stops the timer and the data feed thread when the layer is collected. It
-        /// runs on the finalizer thread, and OnRealtimeNavItemsUpdated handlers may still be
-        /// invoked from there.
+        /// The finalizer stops the timer when the layer is collected. It runs on the finalizer
+        /// thread, so it leaves the shared data feed and the update handlers alone.
         /// </summary>
         ~RealtimeNavLayerClass()
         {
-            Disconnect();
+            if (null != m_timer) m_timer.Enabled = false;
         }
 
         public override void Draw(esriDrawPhase drawPhase, IDisplay Display, ITrackCancel trackCancel)
@@ -120,10 +119,12 @@ namespace ArcMapNav
             ISymbol symbol = null;
             DataRow lastRow = null;
             // m_lastPoint is reset on every draw, so it ends up as the last fix inside the visible
-            // bounds. If no fix is in view it stays null for the final DrawPoint.
+            // bounds. If no fix is in view it stays null and no vehicle symbol is drawn.
             m_lastPoint = null;
                 
             int i = 0;
+            // The timer adds rows on a pool thread, so the table is read under its lock.
+            lock (m_table)
             foreach (DataRow dbrow in m_table.Rows)
             {
                 i++;
@@ -196,6 +197,7 @@ namespace ArcMapNav
             // The vehicle symbol is built after the loop, so m_heading and the colour come from
             // the last in-view row. The rotation, size and colour are applied to that fresh
             // symbol.
+            if (null == m_lastPoint) return;
             symbol = GetSymbol();
             symbol = ApplyRotation(symbol as IMarkerSymbol) as ISymbol;
             symbol = ApplySize(symbol as IMarkerSymbol) as ISymbol;
@@ -320,6 +322,7 @@ namespace ArcMapNav
             
             // Each fix widens the envelope. With no rows the envelope stays empty rather than
             // null, so Extent's null check does not fire for that case.
+            lock (m_table)
             foreach (DataRow dbrow in m_table.Rows)
             {
                 point.Y = Convert.ToDouble(dbrow[3]);
@@ -473,7 +476,7 @@ namespace ArcMapNav
             row[6] = m_pos.RovHeading;
             row[5] = System.DateTime.UtcNow;
             // The table is locked while the row is added because the timer raises Elapsed on a
-            // pool thread. The NewRow call and the reads in Draw are outside this lock.
+            // pool thread. The NewRow call is outside this lock.
             lock (m_table)
             {
                 m_table.Rows.Add(row);

@@ -127,6 +127,8 @@ namespace ArcMapNav
 
         public void ResetDC()
         {
+            Utility.SetROP2(m_lhDC, Convert.ToInt32(m_lROP2Old));
+            Utility.SelectObject(m_lhDC, m_lOldPen);
             Utility.DeleteObject(m_lPen);
         }
 
@@ -154,8 +156,8 @@ namespace ArcMapNav
             m_lPen =
             Utility.CreatePen(0, m_vehicleLineWidth, Convert.ToInt32(m_vColor.RGB));
 
-            // The previous raster op and pen are stored here, but ResetDC restores only the pen
-            // deletion.
+            // The previous raster op and pen are stored here, and ResetDC restores them before it
+            // deletes the pen.
             m_lROP2Old =
             (esriRasterOpCode)Utility.SetROP2(hDC,
             Convert.ToInt32(m_lROP2));

@@ -12,9 +12,6 @@ namespace ArcMapNav.Tests
 
         public Feed(params string[] lines)
         {
-            // A collected RealtimeNavLayerClass stops the feed in its finalizer: let earlier tests' go first.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             m_server = new NavServer(0, lines);
             new Thread(m_server.Run) { IsBackground = true }.Start();
         }

@@ -127,6 +127,8 @@ namespace ESRI.ArcGIS.Display
         public void SetSymbol(ISymbol sym) { m_symbol = sym; }
         public void DrawPoint(IGeometry Geometry)
         {
+            // As ArcMap's display does, a missing geometry is an error.
+            if (Geometry == null) throw new ArgumentNullException("Geometry");
             IPoint point = Geometry as IPoint;
             if (point == null || m_symbol == null) return;
             PointsDrawn++;
