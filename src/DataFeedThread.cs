@@ -20,10 +20,9 @@ namespace ArcMapNav
                 {
                     m_navviasocket = new NavViaSocket(connStr);
                     threadInstance = new Thread(new ThreadStart(m_navviasocket.connect));
+                    // A second startThread before stopThread keeps the running connection.
+                    threadInstance.Start();
                 }
-                // A second startThread before stopThread calls Start on the same Thread object,
-                // which throws ThreadStateException.
-                threadInstance.Start();
             }
         }
 

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Diagnostics;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace ArcMapNav
@@ -42,6 +43,8 @@ namespace ArcMapNav
         {
             string dataStr;
             int ret = 0;
+            // The feed's numbers have a dot for decimals, whatever the machine's locale.
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             try 
             {
                             
@@ -54,8 +57,8 @@ namespace ArcMapNav
                 {
                     // address wasn't an IP address - could be a hostname
                     ipHostEntry = Dns.GetHostEntry(m_hostName);
-                    // then take the first ip
-                    m_ipep = new IPEndPoint(ipHostEntry.AddressList[0], m_socketNum);
+                    // then take the first IPv4 address, as the socket below is IPv4
+                    m_ipep = new IPEndPoint(Array.Find(ipHostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? ipHostEntry.AddressList[0], m_socketNum);
                 }
                 
                 // Socket to manage client connections
@@ -109,6 +112,7 @@ namespace ArcMapNav
             {
                 dataStr = "NavViaSocket and DataFeedThread aborted for host = " + m_hostName + " (" + abortException.Message + ")";
                 Trace.TraceError(dataStr);                                
+                disconnect();
             }
             catch (ArgumentOutOfRangeException outOfRangeException)
             {

@@ -58,6 +58,39 @@ namespace ArcMapNav.Tests
         }
 
         [Fact]
+        public void FeedReadsDotDecimalsWhateverTheLocale()
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (Feed feed = new Feed("SHIP,SHIP_ESECS,ROV_MODE",
+                    "WF,1765634400,DIVE,30.5,-122.5,0,0,0,0,92.5,0,0,0,1765634398,29.98,-122.11,10000,45.5"))
+                {
+                    feed.Start();
+                    Feed.WaitFor(() => Pos.ShipLat == 30.5);
+                    Assert.Equal(-122.5, Pos.ShipLon);
+                    Assert.Equal(92.5f, Pos.ShipHeading);
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+        }
+
+        [Fact]
+        public void StartingTheFeedAgainKeepsTheRunningConnection()
+        {
+            using (Feed feed = new Feed("SHIP,SHIP_ESECS,ROV_MODE",
+                "WF,1765634400,DIVE,30.0,-122.6,0,0,0,0,92.5,0,0,0,1765634398,29.98,-122.11,10000,45.5"))
+            {
+                feed.Start();
+                feed.Start();
+                Feed.WaitFor(() => Pos.ShipLon == -122.6);
+            }
+        }
+
+        [Fact]
         public void RovTimeMissingWithValidFixKeepsTheFeedRunning()
         {
             using (Feed feed = new Feed("SHIP,SHIP_ESECS,ROV_MODE",
