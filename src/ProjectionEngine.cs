@@ -166,6 +166,7 @@ namespace ArcMapNav
                 RegistryKey localMachine = Registry.LocalMachine;
                 RegistryKey ESRI = localMachine.OpenSubKey(@"SOFTWARE\ESRI\ArcGIS", false);
                 Object realVersion = ESRI.GetValue("RealVersion");
+                ESRI.Close();
                 string realVersionString = realVersion.ToString();
                 string[] versionTokens = realVersionString.Split('.');
                 string minorVersion = versionTokens[0] + '.' + versionTokens[1];

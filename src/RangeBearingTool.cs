@@ -123,15 +123,15 @@ namespace ArcMapNav
 				{
 					m_hookHelper = null;
 				}
-				  // When the hook is not an IApplication this returns before the invalid area is
-				  // set up, leaving the tool enabled only if a view was found.
+				  // When the hook is not an IApplication the invalid area is not set up, and the tool
+				  // is enabled only if a view was found.
 				  m_application = hook as IApplication;
-				if (m_application == null)
-					return;
-				
-				m_invalidArea = new InvalidArea();
-				m_invalidArea.Display = m_hookHelper.ActiveView.ScreenDisplay;
-				m_point = new PointClass();
+				if (m_application != null)
+				{
+					m_invalidArea = new InvalidArea();
+					m_invalidArea.Display = m_hookHelper.ActiveView.ScreenDisplay;
+					m_point = new PointClass();
+				}
 			}
 			catch
 			{
@@ -196,6 +196,8 @@ namespace ArcMapNav
             feedbackStartPoint = feedbackScreenDisplay.DisplayTransformation.ToMapPoint(X, Y) as ESRI.ArcGIS.Geometry.Point;
 
             _newLineFeedback.Start(feedbackStartPoint);
+            // The readout starts at the press point, so a click without a drag measures no distance.
+            OnMouseMove(1, Shift, X, Y);
         }
 
 		public override void OnMouseMove(int Button, int Shift, int X, int Y)
@@ -228,7 +230,8 @@ namespace ArcMapNav
                 bearingStr = string.Format("{0:###.#}", bearing);
 
                 messageStr = String.Concat("Range: ", rangeStr, " m (", rangeNmStr, " nm)    Bearing: ", bearingStr, " true");
-                m_application.StatusBar.set_Message(0, messageStr);
+                // Only the desktop application has a status bar.
+                if (m_application != null) m_application.StatusBar.set_Message(0, messageStr);
             }
         }
 

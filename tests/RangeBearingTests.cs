@@ -63,6 +63,27 @@ namespace ArcMapNav.Tests
         }
 
         [Fact]
+        public void AClickWithoutADragMeasuresFromThePressPoint()
+        {
+            m_tool.OnMouseDown(1, 0, 400, 300);
+            m_tool.OnMouseMove(1, 0, 300, 300);
+            Dialogs.Closing(() => m_tool.OnMouseUp(1, 0, 300, 300));
+
+            m_tool.OnMouseDown(1, 0, 500, 200);
+            var summary = Dialogs.Closing(() => m_tool.OnMouseUp(1, 0, 500, 200));
+            Assert.DoesNotContain("111319.5", summary.Single());
+            Assert.EndsWith("\nStart: 1  1\nEnd:   1  1", summary.Single());
+        }
+
+        [Fact]
+        public void AHookWithoutAViewLeavesTheToolDisabled()
+        {
+            RangeBearingTool tool = new RangeBearingTool();
+            tool.OnCreate(new object());
+            Assert.False(tool.Enabled);
+        }
+
+        [Fact]
         public void OnlyTheDataViewMeasures()
         {
             ((MxDocument)m_app.Document).ActiveView = new LayoutView();
