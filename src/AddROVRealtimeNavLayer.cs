@@ -239,8 +239,8 @@ namespace ArcMapNav
             m_trail = args.trail;
 
             m_invalidArea.Add(m_point);
-            short screenDisplay = m_hookHelper.ActiveView.get_ScreenCacheID(esriViewDrawPhase.esriViewGeography, m_rovRealtimeNavLayer);
-            m_invalidArea.InvalidateEx(screenDisplay, m_trail);
+            short cacheID = m_hookHelper.ActiveView.get_ScreenCacheID(esriViewDrawPhase.esriViewGeography, m_rovRealtimeNavLayer);
+            m_invalidArea.InvalidateEx(cacheID, m_trail);
             m_hookHelper.ActiveView.ScreenDisplay.UpdateWindow();
        }
 

@@ -78,7 +78,7 @@ namespace ArcMapNav
         private bool m_bOnce = true;
         private bool m_bConnected = false;
 
-        IInvalidArea3 m_invlidArea = null;
+        IInvalidArea3 m_invalidArea = null;
         IPoint m_point = null;
 
         private double m_trail;
@@ -115,7 +115,7 @@ namespace ArcMapNav
             m_hookHelper = new HookHelperClass();
             m_hookHelper.Hook = hook;
             m_pos = PositionSingleton.Instance;
-            m_invlidArea = new InvalidArea();
+            m_invalidArea = new InvalidArea();
             m_point = new PointClass();
         }
 
@@ -139,7 +139,7 @@ namespace ArcMapNav
 
                     ArcMapNav.OBVAREXEnvironment.CheckSpatialReference(m_hookHelper.FocusMap);
 
-                    m_invlidArea.Display = m_hookHelper.ActiveView.ScreenDisplay;
+                    m_invalidArea.Display = m_hookHelper.ActiveView.ScreenDisplay;
                     // The layer object is rebuilt only on the first connect or after a removal set
                     // m_bOnce back to true.
                     if (m_bOnce)
@@ -241,11 +241,11 @@ namespace ArcMapNav
             m_point.Y = args.mapY;
             m_trail = args.trail;
 
-            if ((null == m_invlidArea) || (null == m_point)) return;
+            if ((null == m_invalidArea) || (null == m_point)) return;
 
-            m_invlidArea.Add(m_point);
-            short screenDisplay = m_hookHelper.ActiveView.get_ScreenCacheID(esriViewDrawPhase.esriViewGeography, m_shipRealtimeNavLayer);
-            m_invlidArea.InvalidateEx(screenDisplay, m_trail);
+            m_invalidArea.Add(m_point);
+            short cacheID = m_hookHelper.ActiveView.get_ScreenCacheID(esriViewDrawPhase.esriViewGeography, m_shipRealtimeNavLayer);
+            m_invalidArea.InvalidateEx(cacheID, m_trail);
             m_hookHelper.ActiveView.ScreenDisplay.UpdateWindow();
         }
 

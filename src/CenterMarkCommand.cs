@@ -122,7 +122,7 @@ namespace ArcMapNav
             m_hookHelper.Hook = hook;
  
             m_pos = PositionSingleton.Instance;
-            m_spatialRefWGS84 = OBVAREXEnvironment.getSpatailReference();
+            m_spatialRefWGS84 = OBVAREXEnvironment.getSpatialReference();
         }
 
         public override void OnClick()

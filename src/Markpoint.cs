@@ -298,17 +298,17 @@ namespace ArcMapNav {
             bool hasZ = false;
             // One spatial-index grid level with a size of 1000 map units. For this degree-based
             // WGS84 reference, that means one grid cell covers everything.
-            int highPrecision = 1000;
+            int gridSize = 1000;
             // All markpoint files use the shared WGS84 reference from OBVAREXEnvironment, so the
             // map check and the shapefile agree.
-            ISpatialReference spatialReference = OBVAREXEnvironment.getSpatailReference();
+            ISpatialReference spatialReference = OBVAREXEnvironment.getSpatialReference();
             IGeometryDefEdit geometryDefEdit = new GeometryDefClass();
             geometryDefEdit.GeometryType_2 = outGeomType;
             geometryDefEdit.HasM_2 = hasM;
             geometryDefEdit.HasZ_2 = hasZ;
             geometryDefEdit.SpatialReference_2 = spatialReference;
             geometryDefEdit.GridCount_2 = 1;
-            geometryDefEdit.set_GridSize(0, highPrecision);
+            geometryDefEdit.set_GridSize(0, gridSize);
 
             // Add OBJECTID field, which is required by shape file
             outFieldEdit = new FieldClass();

@@ -203,8 +203,8 @@ namespace ArcMapNav
 
         private void parseData(string headerStr, string dataStr)
         {
-            const string SHIMMODE = "TIBURON";
-            const string OPMODE = "ROV";
+            const string TIBURONMODE = "TIBURON";
+            const string ROVMODE = "ROV";
             const string DRIFTERMODE = "DRIFTER";
             char[] delimChars = { '\n' };
             string[] dataStrings = dataStr.Split(delimChars);
@@ -254,7 +254,7 @@ namespace ArcMapNav
                     posInstance.RovHeading = (dataTokens[18].StartsWith("NO")) ?  float.NaN  : float.Parse(dataTokens[18]);
                     double pressure = (dataTokens[17].StartsWith("NO")) ?  double.NaN  : double.Parse(dataTokens[17]);
                     posInstance.RovDepth = (float) dbarToMeters(pressure, posInstance.ShipLat);
-                } else if ((headerTokens[2].StartsWith(SHIMMODE)) || (headerTokens[2].StartsWith(OPMODE))) {
+                } else if ((headerTokens[2].StartsWith(TIBURONMODE)) || (headerTokens[2].StartsWith(ROVMODE))) {
                     // ROV mode, perhaps with Singlebeam and DropCam
                     posInstance.ShipName = OBVAREXEnvironment.WESTERNFLYER;
                     posInstance.RovName = OBVAREXEnvironment.DOCRICKETTS;

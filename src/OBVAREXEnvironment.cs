@@ -37,7 +37,7 @@ namespace ArcMapNav {
             /// Builds the reference on first use and caches it in a static field. The construction
             /// is not locked.
             /// </summary>
-            public static ESRI.ArcGIS.Geometry.ISpatialReference getSpatailReference() {
+            public static ESRI.ArcGIS.Geometry.ISpatialReference getSpatialReference() {
             if (m_sr == null) {
                 CreateGeographicSpatialReference();
             }
@@ -74,7 +74,7 @@ namespace ArcMapNav {
         }
 
         /// <summary>
-        /// Relies on m_sr already being built by getSpatailReference. Otherwise m_sr is null and
+        /// Relies on m_sr already being built by getSpatialReference. Otherwise m_sr is null and
         /// the name comparison throws.
         /// </summary>
         public static void CheckSpatialReference(IMap focusMap) {

@@ -241,30 +241,30 @@ namespace ArcMapNav
             if (_newLineFeedback == null)
                 return;
 
-            double deg;
-            double min;
+            double lonDeg;
+            double latDeg;
             double sec;
             // Truncation toward zero splits whole degrees from the fraction, e.g. -3.75 gives -3
             // and 0.75 × 60 = 45 minutes.
-            deg = (double)(int)feedbackStartPoint.X;
-            min = (double)(int)feedbackStartPoint.Y;
+            lonDeg = (double)(int)feedbackStartPoint.X;
+            latDeg = (double)(int)feedbackStartPoint.Y;
 
-            string sAz = string.Format("{0:##.###}", Math.Abs(feedbackStartPoint.X - deg) * 60.0);
+            string lonMin = string.Format("{0:##.###}", Math.Abs(feedbackStartPoint.X - lonDeg) * 60.0);
             // Latitude minutes keep their sign, so a southern latitude shows negative minutes
             // after its degrees.
-            string sAl = string.Format("{0:##.###}", (feedbackStartPoint.Y - min) * 60.0);
+            string latMin = string.Format("{0:##.###}", (feedbackStartPoint.Y - latDeg) * 60.0);
 
             // Appends to the last live message, so the summary begins with the final range and
             // bearing shown in the status bar.
-            messageStr = messageStr + "\n\nStart: " + deg + "° " + sAz + "'  " + min + " " + sAl + "'";
+            messageStr = messageStr + "\n\nStart: " + lonDeg + "° " + lonMin + "'  " + latDeg + " " + latMin + "'";
 
-            deg = (double)(int)feedbackMovePoint.X;
-            min = (double)(int)feedbackMovePoint.Y;
+            lonDeg = (double)(int)feedbackMovePoint.X;
+            latDeg = (double)(int)feedbackMovePoint.Y;
 
-            sAz = string.Format("{0:##.###}", Math.Abs(feedbackMovePoint.X - deg) * 60.0);
-            sAl = string.Format("{0:##.###}", (feedbackMovePoint.Y - min) * 60.0);
+            lonMin = string.Format("{0:##.###}", Math.Abs(feedbackMovePoint.X - lonDeg) * 60.0);
+            latMin = string.Format("{0:##.###}", (feedbackMovePoint.Y - latDeg) * 60.0);
 
-            messageStr = messageStr + "\nEnd:   " + deg + "° " + sAz + "'  " + min + " " + sAl + "'";
+            messageStr = messageStr + "\nEnd:   " + lonDeg + "° " + lonMin + "'  " + latDeg + " " + latMin + "'";
 
             messageStr = messageStr + "\n\nStart: " +
                 string.Format("{0:####.######}", feedbackStartPoint.X) + "  " +

@@ -182,10 +182,10 @@ namespace ArcMapNav
                     m_point.X = lon;
                     m_point.Y = lat;
                     if (null != m_layerSpatialRef) m_point.Project(m_layerSpatialRef);
-                    SimpleMarkerSymbolClass grayPoint = new SimpleMarkerSymbolClass();
-                    grayPoint.Color = m_symbolColor;
-                    grayPoint.Size = 2;
-                    Display.SetSymbol(grayPoint);
+                    SimpleMarkerSymbolClass trailPoint = new SimpleMarkerSymbolClass();
+                    trailPoint.Color = m_symbolColor;
+                    trailPoint.Size = 2;
+                    Display.SetSymbol(trailPoint);
                     Display.DrawPoint(m_point);
                     // This stores a reference to the shared m_point rather than a copy. It
                     // therefore holds the coordinates of the last in-view row, projected if a
@@ -215,7 +215,7 @@ namespace ArcMapNav
                 // field.
                 if (null == m_spatialRef)
                 {
-                    m_spatialRef = OBVAREXEnvironment.getSpatailReference();
+                    m_spatialRef = OBVAREXEnvironment.getSpatialReference();
                 }
                 return m_spatialRef;
             }
@@ -312,7 +312,7 @@ namespace ArcMapNav
         {
             if (null == m_spatialRef)
             {
-                m_spatialRef = OBVAREXEnvironment.getSpatailReference();
+                m_spatialRef = OBVAREXEnvironment.getSpatialReference();
             }
 
             IEnvelope env = new EnvelopeClass();

@@ -4,5 +4,5 @@ namespace ArcMapNav
     /// Matches a System.Timers.Timer Elapsed handler, so a timer can trigger vehicle position
     /// refreshes directly.
     /// </summary>
-    public delegate void UpdateVehiclePostionHandler(object sender, System.Timers.ElapsedEventArgs args);
+    public delegate void UpdateVehiclePositionHandler(object sender, System.Timers.ElapsedEventArgs args);
 }
