@@ -181,7 +181,6 @@ namespace ArcMapNav
                         try
                         {
                             m_hookHelper.FocusMap.AddLayer(plyr);
-                            int numOfRecords = m_rovRealtimeNavLayer.NumOfRecords;
                             m_rovRealtimeNavLayer.OnRealtimeNavItemAdded += OnROVRealtimeNavItemAdded;
                             m_rovRealtimeNavLayer.OnRealtimeNavItemsUpdated += OnROVRealtimeNavItemsUpdated;
                             // The setup dialog raises the same update event, so changes made there

@@ -184,7 +184,6 @@ namespace ArcMapNav
                         try
                         {
                             m_hookHelper.FocusMap.AddLayer(plyr);
-                            int numOfRecords = m_shipRealtimeNavLayer.NumOfRecords;
                             m_shipRealtimeNavLayer.OnRealtimeNavItemAdded += OnShipRealtimeNavItemAdded;
                             m_shipRealtimeNavLayer.OnRealtimeNavItemsUpdated += OnShipRealtimeNavItemsUpdated;
                             // Edits in the setup dialog raise the same update event, so they also

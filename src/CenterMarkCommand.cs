@@ -137,9 +137,6 @@ namespace ArcMapNav
         {
             IMxDocument pDoc = m_application.Document as IMxDocument;
             IActiveView pActiveView = m_hookHelper.ActiveView;
-            IDisplayTransformation pMyDisplayTransformation = pActiveView.ScreenDisplay.DisplayTransformation;
-
-            IPoint pt;
 
             m_screenDisplay = pDoc.ActiveView.ScreenDisplay;
 
@@ -212,7 +209,6 @@ namespace ArcMapNav
         public static IFeatureLayer getMarkpointLayerFromMap()
         {
             string markpointLayerName;
-            DateTime today = DateTime.Today;
 
             markpointLayerName = Markpoint.constructDayMarkpointFileName();
 

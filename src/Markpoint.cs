@@ -121,7 +121,6 @@ namespace ArcMapNav {
             IFeature ifeature = featureClass.CreateFeature(); /* i.e. the new row.  */
             ifeature.set_Value(featureClass.FindField("MARK_SRC"), "FOO");
             // Get the data as of the time of receipt for the vehicle that owns this Markpoint
-            IFields fields;
             // Each vehicle block writes only to fields that createFields added under the same name
             // test. The matching test must stay the same in both methods, or FindField returns -1
             // for missing fields.
@@ -141,7 +140,6 @@ namespace ArcMapNav {
             }
 
             if ("Doc Ricketts".Equals(m_pos.RovName)) {
-                fields = featureClass.Fields;
                 ifeature.set_Value(featureClass.FindField("DOCR_LON"), m_pos.RovLon);
                 ifeature.set_Value(featureClass.FindField("DOCR_LAT"), m_pos.RovLat);
                 ifeature.set_Value(featureClass.FindField("DOCR_HEAD"), m_pos.RovHeading);

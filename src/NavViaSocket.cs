@@ -16,7 +16,7 @@ namespace ArcMapNav
         private static byte[] messageSent = new byte[1024];
         private static byte[] dataReturned = new byte[1024];
         private static IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-        private static EndPoint Remote = (EndPoint)sender;  
+        private static EndPoint Remote = sender;  
         private static int size = 1024;
         private PositionSingleton posInstance = PositionSingleton.Instance;
         private static string m_headerString;
@@ -63,9 +63,7 @@ namespace ArcMapNav
                 
                 // Socket to manage client connections
                 m_server = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                int val = (int)m_server.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout);
                 m_server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 3000);                
-                val = (int)m_server.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout);
 
                 // Get the header string, allow 10 seconds, then fail
                 DateTime startTime = DateTime.Now;
@@ -206,8 +204,6 @@ namespace ArcMapNav
             const string TIBURONMODE = "TIBURON";
             const string ROVMODE = "ROV";
             const string DRIFTERMODE = "DRIFTER";
-            char[] delimChars = { '\n' };
-            string[] dataStrings = dataStr.Split(delimChars);
             char[]sep = {','};
             string[] headerTokens = headerStr.Split(sep);
             string[] dataTokens = dataStr.Split(sep);

@@ -63,7 +63,6 @@ namespace ArcMapNav
         #region  Constructors
         protected ProjectionEngine()
         {
-            string dllpath = DLLPath;
             IntPtr dll = LoadLibrary(DLLPath);
             IntPtr function = GetProcAddress(dll, "pe_geodesic_distance");
             IntPtr function2 = GetProcAddress(dll, "pe_geodesic_coordinate");

@@ -243,11 +243,10 @@ namespace ArcMapNav
 
             double lonDeg;
             double latDeg;
-            double sec;
             // Truncation toward zero splits whole degrees from the fraction, e.g. -3.75 gives -3
             // and 0.75 × 60 = 45 minutes.
-            lonDeg = (double)(int)feedbackStartPoint.X;
-            latDeg = (double)(int)feedbackStartPoint.Y;
+            lonDeg = (int)feedbackStartPoint.X;
+            latDeg = (int)feedbackStartPoint.Y;
 
             string lonMin = string.Format("{0:##.###}", Math.Abs(feedbackStartPoint.X - lonDeg) * 60.0);
             // Latitude minutes keep their sign, so a southern latitude shows negative minutes
@@ -258,8 +257,8 @@ namespace ArcMapNav
             // bearing shown in the status bar.
             messageStr = messageStr + "\n\nStart: " + lonDeg + "° " + lonMin + "'  " + latDeg + " " + latMin + "'";
 
-            lonDeg = (double)(int)feedbackMovePoint.X;
-            latDeg = (double)(int)feedbackMovePoint.Y;
+            lonDeg = (int)feedbackMovePoint.X;
+            latDeg = (int)feedbackMovePoint.Y;
 
             lonMin = string.Format("{0:##.###}", Math.Abs(feedbackMovePoint.X - lonDeg) * 60.0);
             latMin = string.Format("{0:##.###}", (feedbackMovePoint.Y - latDeg) * 60.0);

@@ -163,9 +163,7 @@ namespace ArcMapNav
 
                 // Don't draw any vehicle positions past the envelope display time!
                 DateTime lastTime = Convert.ToDateTime(dbrow[5]);
-                DateTime currentTime = DateTime.UtcNow;
                 DateTime showPositionsSince = DateTime.UtcNow.Subtract(trailToKeep);
-                int compareTo = lastTime.CompareTo(showPositionsSince);
                 // Rows older than the trail window are skipped, except the final row. That way the
                 // newest fix is always tested for drawing, even when it falls outside the trail
                 // window.
@@ -263,16 +261,6 @@ namespace ArcMapNav
         {
             m_timer.Enabled = true;
 
-            RealtimeNavItemEventArgs e = null;
-            if (m_platformType.Equals("ROV"))
-            {
-                e = new RealtimeNavItemEventArgs(m_pos.RovName, m_pos.RovLat, m_pos.RovLon, ArcMapNav.Properties.Settings.Default.rovTrail);
-            }
-            else if(m_platformType.Equals("Ship"))
-            {
-                e = new RealtimeNavItemEventArgs(m_pos.ShipName, m_pos.ShipLat, m_pos.ShipLon, ArcMapNav.Properties.Settings.Default.shipTrail);
-            }
-            
             // Connect polls once immediately rather than waiting a full timer interval. Passing
             // this as the sender makes listeners receive the current position.
             OnUpdateVehiclePositions(this, new EventArgs());
@@ -468,7 +456,7 @@ namespace ArcMapNav
         {
             DataRow row = m_table.NewRow();
             if (!m_table.Columns[0].AutoIncrement)
-                row[0] = Convert.ToInt32(System.DateTime.UtcNow.Millisecond);
+                row[0] = System.DateTime.UtcNow.Millisecond;
             row[1] = 0;
             row[2] = m_pos.RovName;
             row[3] = m_pos.RovLat;
@@ -493,7 +481,7 @@ namespace ArcMapNav
         {
             DataRow row = m_table.NewRow();
             if (!m_table.Columns[0].AutoIncrement)
-                row[0] = Convert.ToInt32(System.DateTime.UtcNow.Millisecond);
+                row[0] = System.DateTime.UtcNow.Millisecond;
             row[1] = 0;
             row[2] = m_pos.ShipName;
             row[3] = m_pos.ShipLat;

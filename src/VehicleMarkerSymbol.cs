@@ -99,12 +99,11 @@ namespace ArcMapNav
                 RovCoords(Convert.ToDouble(X), ref dY);
             }
             RotateCoords();
-            int lR = 0;
 
             Utility.SelectObject(m_lhDC, m_lPen);
             // Starts at slot 1 with a count of Length - 1, which is 7, so the anchor point itself
             // is never part of the outline.
-            lR = Utility.Polyline(m_lhDC, ref m_coords[1], (m_coords.Length - 1));
+            Utility.Polyline(m_lhDC, ref m_coords[1], (m_coords.Length - 1));
         }
 
         public void QueryBoundary(int hDC, ITransformation displayTransform, IGeometry Geometry, IPolygon boundary)
