@@ -171,12 +171,12 @@ namespace ArcMapNav
                 }
                 catch (SocketException socketException)
                 {
-                    if (socketException.ErrorCode == 10054)
+                    if (socketException.SocketErrorCode == SocketError.ConnectionReset)
                     {
                         // connection reset by the remote host
                         recv = 0;
                     }
-                    else if (socketException.ErrorCode == 10040)
+                    else if (socketException.SocketErrorCode == SocketError.MessageSize)
                     {
                         // message too long for the buffer, grow it and retry
                         size += 10;

@@ -216,7 +216,7 @@ namespace ArcMapNav
                 ProjectionEngine pProjectionEngine = ProjectionEngineExplorer.GetInstance();
                 // Ellipsoid is given as semi-major axis in metres and eccentricity (not
                 // flattening); inputs are longitude then latitude in radians.
-                pProjectionEngine.GetGeodesicDistance(6378137.0, 0.081819190900000004,
+                pProjectionEngine.GetGeodesicDistance(ProjectionEngine.WGS84SEMIMAJORAXIS, ProjectionEngine.WGS84ECCENTRICITY,
                     ProjectionEngine.ToRadians(feedbackStartPoint.X), ProjectionEngine.ToRadians(feedbackStartPoint.Y),
                     ProjectionEngine.ToRadians(feedbackMovePoint.X), ProjectionEngine.ToRadians(feedbackMovePoint.Y),
                     out dRange, out dAzimuth12, out dAzimuth21);

@@ -142,7 +142,7 @@ namespace ArcMapNav
                     // The trail setting is in minutes and a TimeSpan tick is 100 ns, so a minute
                     // is 60 × 10,000,000 ticks. For example, 30 minutes gives 18,000,000,000
                     // ticks.
-                    trailToKeep = new TimeSpan((long)(ArcMapNav.Properties.Settings.Default.shipTrail * 60.0 * 10000000.0));
+                    trailToKeep = new TimeSpan((long)(ArcMapNav.Properties.Settings.Default.shipTrail * 60.0 * TimeSpan.TicksPerSecond));
                     m_symbolColorClass.Red = ArcMapNav.Properties.Settings.Default.shipColor.R;
                     m_symbolColorClass.Green = ArcMapNav.Properties.Settings.Default.shipColor.G;
                     m_symbolColorClass.Blue = ArcMapNav.Properties.Settings.Default.shipColor.B;
@@ -152,7 +152,7 @@ namespace ArcMapNav
                 }
                 else if (m_platformType.Equals("ROV"))
                 {
-                    trailToKeep = new TimeSpan((long)(ArcMapNav.Properties.Settings.Default.rovTrail * 60.0 * 10000000.0));
+                    trailToKeep = new TimeSpan((long)(ArcMapNav.Properties.Settings.Default.rovTrail * 60.0 * TimeSpan.TicksPerSecond));
                     m_symbolColorClass.Red = ArcMapNav.Properties.Settings.Default.rovColor.R;
                     m_symbolColorClass.Green = ArcMapNav.Properties.Settings.Default.rovColor.G;
                     m_symbolColorClass.Blue = ArcMapNav.Properties.Settings.Default.rovColor.B;
