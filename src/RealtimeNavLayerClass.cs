@@ -117,7 +117,6 @@ namespace ArcMapNav
             IEnvelope env = Display.DisplayTransformation.FittedBounds;
 
             ISymbol symbol = null;
-            DataRow lastRow = null;
             // m_lastPoint is reset on every draw, so it ends up as the last fix inside the visible
             // bounds. If no fix is in view it stays null and no vehicle symbol is drawn.
             m_lastPoint = null;
@@ -132,7 +131,6 @@ namespace ArcMapNav
                 // This assumes m_table already holds one column before those are appended: 2 name,
                 // 3 lat, 4 lon, 5 time, 6 heading.
                 m_pltfrmName = Convert.ToString(dbrow[2]);
-                lastRow = dbrow;
 
                 // The default is one hour. It is replaced when the platform type is "Ship" or
                 // "ROV", and the comparison is case-sensitive.

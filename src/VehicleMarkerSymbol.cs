@@ -51,10 +51,6 @@ namespace ArcMapNav
             m_vehicleType = vehicleType;
             m_vehicleLineWidth = lineWidth;
 
-            // Reading Instance makes sure the shared position singleton exists before any marker
-            // is drawn; the local variable itself is not used.
-            PositionSingleton position = PositionSingleton.Instance;
-
             m_lhDC = 0;
             m_lOldPen = 0;
             m_lPen = 0;
