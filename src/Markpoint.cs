@@ -283,11 +283,9 @@ namespace ArcMapNav {
         /// vehicle set keeps that schema all day.
         /// </summary>
         private IFieldsEdit createFields() {
-            IFields outFields = new FieldsClass();
-            IFieldsEdit outFieldsEdit = (IFieldsEdit)outFields;
+            IFieldsEdit outFieldsEdit = new FieldsClass();
 
-            IField outFieldEditField = new FieldClass();
-            IFieldEdit outFieldEdit = (IFieldEdit)outFieldEditField;
+            IFieldEdit outFieldEdit;
 
             // Set up the spatial reference and geometry type of the point shape file.
             // Values used to define the Geometry definition
